@@ -144,6 +144,10 @@ public class Pipeline<TImage>
 
         LoadResult<TImage> rv = await loadTask;
 
+        // A load that ends before TryAdd above leaves its finished task registered; it is dropped
+        // here, unless another load has taken the key since.
+        this.loader.RunningTasks.TryRemove(new KeyValuePair<string, Task<LoadResult<TImage>>>(this.cacheKey, loadTask));
+
         return rv;
 
 
@@ -346,13 +350,13 @@ public class Pipeline<TImage>
                     {
 
                         ResizeTask resizeTask =>
-                            await this.ProcessStreamUsingLibraryAsync(
+                            await ProcessStreamUsingLibraryAsync(
                                 imageStream,
                                 bitmap => this.loader.Processor.ResizeAsync(bitmap, resizeTask.ResizeOptions)
                                 ),
 
                         FillBackgroundTask fillBackgroundTask =>
-                            await this.ProcessStreamUsingLibraryAsync(
+                            await ProcessStreamUsingLibraryAsync(
                                 imageStream,
                                 bitmap => this.loader.Processor.FillBackgroundAsync(bitmap, fillBackgroundTask.Colour)
                                 ),

@@ -1,0 +1,75 @@
+// Loads an image file, resizes it, fills its transparent parts with white and writes it as PNG:
+// dotnet run --project example -- <input image> <output.png> <width> <height>
+using Microsoft.Extensions.Logging;
+
+using WelbeBex.Graphics;
+using WelbeBex.ImageLoader;
+
+
+string input = Path.GetFullPath(args[0]);
+string output = args[1];
+int width = int.Parse(args[2]);
+int height = int.Parse(args[3]);
+
+using ILoggerFactory loggerFactory = LoggerFactory.Create(builder => builder.AddSimpleConsole());
+ImageDataLoader loader = new(
+    loggerFactory.CreateLogger("Example"),
+    new ImageLoaderOptions { LogLevel = LogLevel.Information }
+    );
+
+for (int i = 0; i < 2; i++)
+{
+
+    LoadResult<byte[]> result = await loader
+        .Load(new FileImageSource(input))
+        .Resize(new XResizeOptions(width, height))
+        .FillBackground(new XColour("White", 255, 255, 255))
+        .ExecuteAsync();
+
+    if (result.Image == null)
+    {
+        Console.WriteLine($"Load failed: {result.Error?.Message}");
+        return 1;
+    }
+
+    Console.WriteLine($"Source = {result.Source}, {result.Image.Length} bytes");
+    await File.WriteAllBytesAsync(output, result.Image);
+
+}
+
+Console.WriteLine($"Wrote {new FileInfo(output).Length} bytes to {output}");
+
+return 0;
+
+
+/// <summary>
+/// The caller's part: the file's bytes, cached for a day.
+/// </summary>
+internal class FileImageSource : IImageSource
+{
+
+    public FileImageSource(string path)
+    {
+        this.path = path;
+    }
+
+
+    private readonly string path;
+
+
+    public string CacheDescription => this.path;
+
+
+    public Task<ImageDataResult> GetImageDataAsync(CancellationToken cancellationToken)
+    {
+
+        ImageDataResult result = new(
+            new PngDataStream(File.OpenRead(this.path)),
+            new CacheControl { Expires = DateTimeOffset.UtcNow.AddDays(1) }
+            );
+
+        return Task.FromResult(result);
+
+    }
+
+}   // type: FileImageSource
