@@ -1,5 +1,9 @@
-// Loads an image file, resizes it, fills its transparent parts with white and writes it as PNG:
+// Loads an image file, resizes it, fills its transparent parts with white and writes it as PNG,
+// then loads it into a stand-in Android ImageView:
 // dotnet run --project example -- <input image> <output.png> <width> <height>
+using Android.Graphics;
+using Android.Widget;
+
 using Microsoft.Extensions.Logging;
 
 using WelbeBex.Graphics;
@@ -38,6 +42,17 @@ for (int i = 0; i < 2; i++)
 }
 
 Console.WriteLine($"Wrote {new FileInfo(output).Length} bytes to {output}");
+
+// The same input in a stand-in Android ImageView of the asked size, through the Android loader;
+// its pipeline messages stay at Debug, below what the console shows.
+ImageView view = new() { Width = width, Height = height };
+ImageLoader viewLoader = new(loggerFactory.CreateLogger("Example.ImageView"), new ImageLoaderOptions());
+LoadResult<Bitmap> viewResult = await view.LoadImageAsync(viewLoader, (viewWidth, viewHeight) => new FileImageSource(input));
+
+Console.WriteLine(
+    $"ImageView shows a {view.ImageBitmap?.Width}x{view.ImageBitmap?.Height} bitmap from {viewResult.Source}, "
+    + $"fading in over {view.Animation?.Duration} ms"
+    );
 
 return 0;
 
