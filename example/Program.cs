@@ -20,6 +20,7 @@ ImageDataLoader loader = new(
     loggerFactory.CreateLogger("Example"),
     new ImageLoaderOptions { LogLevel = LogLevel.Information }
     );
+byte[] image = [];
 
 for (int i = 0; i < 2; i++)
 {
@@ -37,9 +38,11 @@ for (int i = 0; i < 2; i++)
     }
 
     Console.WriteLine($"Source = {result.Source}, {result.Image.Length} bytes");
-    await File.WriteAllBytesAsync(output, result.Image);
+    image = result.Image;
 
 }
+
+await File.WriteAllBytesAsync(output, image);
 
 Console.WriteLine($"Wrote {new FileInfo(output).Length} bytes to {output}");
 
