@@ -126,12 +126,16 @@ public class Pipeline<TImage>
 
             await loadTask;
 
-            // A shared task that completed returns its result directly; a cancelled one falls
-            // through so this caller awaits it again below.
-            if (loadTask.Status == TaskStatus.RanToCompletion)
+            // A shared task that completed returns its result directly; one that was cancelled for
+            // its first caller is started again for this one.
+            if (loadTask.Status == TaskStatus.RanToCompletion && !loadTask.Result.Cancelled)
                 return loadTask.Result;
             else
+            {
                 this.LogMessage("Re-used task for this source was cancelled, so creating a new one.");
+                loadTask = Task.Run(RealLoadAsync);
+                this.loader.RunningTasks.TryAdd(this.cacheKey, loadTask);
+            }
 
         }
         else
@@ -196,8 +200,8 @@ public class Pipeline<TImage>
                     this.LogMessage("Found in the memory cache.");
 
                     // An expired memory entry is removed here so the disk cache or the source
-                    // supplies a fresh copy.
-                    if (item.CacheControl.IsValid())
+                    // supplies a fresh copy; an entry without an expiry stays valid.
+                    if (item.CacheControl?.IsValid() ?? true)
                         return LoadSucceeded(item.Image, LoadSource.MemoryCache);
 
                     this.LogMessage("Memory-cached cache control indicates it's invalid. Purging it.");
@@ -272,6 +276,7 @@ public class Pipeline<TImage>
                                     // An unreadable cached file is deleted and the load falls
                                     // through to the source.
                                     this.Log.LogWarning(ex, "Disk cache file failed to load as an image. Purging it. Check exception for more information.");
+                                    cacheStream.Dispose();
                                     File.Delete(cacheFile);
 
                                     if (cancellationToken.IsCancellationRequested)
@@ -313,7 +318,7 @@ public class Pipeline<TImage>
                 imageStream = imageDataResult.ImageStream;
 
                 if (imageStream.Length == 0)
-                    return LoadFailed(new InvalidDataException("Stream contained no data."));
+                    throw new InvalidDataException("Stream contained no data.");
 
                 // A cache control set on the pipeline overrides whatever the source returned.
                 cacheControl = this.customCacheControl ?? imageDataResult.CacheControl;
@@ -475,7 +480,7 @@ public class Pipeline<TImage>
 
         PurgeOldCachedFiles(
             matches
-                .Skip(1)
+                .Where(i => i != file2)
             );
 
         return
@@ -557,20 +562,32 @@ public class Pipeline<TImage>
 
             data.Position = 0;
 
-            using (FileStream tempWriteStream = File.OpenWrite(Path.Combine(tempFile)))
+            try
             {
-                await data.CopyToAsync(tempWriteStream, 4096, cancellationToken);
-                bytesWritten = (int)tempWriteStream.Length;
+
+                using (FileStream tempWriteStream = File.OpenWrite(Path.Combine(tempFile)))
+                {
+                    await data.CopyToAsync(tempWriteStream, 4096, cancellationToken);
+                    bytesWritten = (int)tempWriteStream.Length;
+                }
+
+                // The first 32 characters of the target name are the hex key; the serialised expiry
+                // is appended after a dash, and without a cache control the name ends at the dash,
+                // which reads back as the seven-day default.
+                string newFile = Path.Combine(
+                    Path.GetDirectoryName(cacheFile),
+                    Path.GetFileName(cacheFile).Substring(0, 32) + "-" + cacheControl?.Serialise()
+                    );
+
+                File.Move(tempFile, newFile);
+
             }
-
-            // The first 32 characters of the target name are the hex key; the serialised expiry is
-            // appended after a dash.
-            string newFile = Path.Combine(
-                Path.GetDirectoryName(cacheFile),
-                Path.GetFileName(cacheFile).Substring(0, 32) + "-" + cacheControl.Serialise()
-                );
-
-            File.Move(tempFile, newFile);
+            finally
+            {
+                // After a move this finds nothing; after a cancelled copy or a failed move it
+                // removes the temp file.
+                File.Delete(tempFile);
+            }
 
             this.LogMessage($"Added {bytesWritten} bytes to disk cache. Elapsed: {stopwatch.ElapsedMilliseconds}ms");
 

@@ -157,7 +157,7 @@ public class ImageDataLoaderTests : IDisposable
 
         Match name = Regex.Match(Path.GetFileName(this.CacheFile()), "^[0-9a-f]{32}-EXP=([0-9]+)$");
         Assert.True(name.Success);
-        Assert.Equal(source.Expires.ToUnixTimeSeconds().ToString(), name.Groups[1].Value);
+        Assert.Equal(source.Expires?.ToUnixTimeSeconds().ToString(), name.Groups[1].Value);
 
         ImageDataLoader loader = new(NullLogger<ImageDataLoader>.Instance, Options.Create(this.NewOptions()));
         LoadResult<byte[]> result = await loader.Load(source).ExecuteAsync();
@@ -165,6 +165,12 @@ public class ImageDataLoaderTests : IDisposable
         Assert.Equal(LoadSource.DiskCache, result.Source);
         Assert.Equal(this.png, result.Image);
         Assert.Equal(1, source.Calls);
+
+        // A source that gives no expiry is cached all the same.
+        TestSource noExpiry = new("b", this.png) { Expires = null };
+        Assert.Equal(this.png, (await loader.Load(noExpiry).ExecuteAsync()).Image);
+        Assert.Equal(LoadSource.MemoryCache, (await loader.Load(noExpiry).ExecuteAsync()).Source);
+        Assert.Equal(LoadSource.DiskCache, (await this.NewLoader().Load(noExpiry).ExecuteAsync()).Source);
 
     }
 
@@ -215,6 +221,14 @@ public class ImageDataLoaderTests : IDisposable
         Assert.Equal(this.png, File.ReadAllBytes(this.CacheFile()));
         Assert.Equal(4, source.Calls);
 
+        // Of two files for one key the newest stays, whichever one the directory lists first.
+        File.Copy(this.CacheFile(), Path.Combine(this.cacheDirectory, key + "-EXP=99999999999"));
+        FileInfo[] listed = new DirectoryInfo(this.cacheDirectory).GetFiles();
+        File.SetCreationTimeUtc(listed[0].FullName, DateTime.UtcNow.AddHours(-1));
+        Assert.Equal(LoadSource.DiskCache, (await loader.Load(source).ExecuteAsync()).Source);
+        SpinWait.SpinUntil(() => Directory.GetFiles(this.cacheDirectory).Length == 1, 5000);
+        Assert.Equal(listed[1].FullName, this.CacheFile());
+
     }
 
 
@@ -233,6 +247,18 @@ public class ImageDataLoaderTests : IDisposable
         Assert.Equal(LoadSource.Origin, (await first).Source);
         Assert.Equal(LoadSource.Origin, (await second).Source);
         Assert.Equal(1, source.Calls);
+
+        // A load shared with a caller that cancels runs again for the caller that did not.
+        CancellationTokenSource cancel = new();
+        TaskCompletionSource otherGate = new();
+        TestSource other = new("b", this.png) { Gate = otherGate.Task };
+        Task<LoadResult<byte[]>> cancelled = loader.Load(other).ExecuteAsync(cancel.Token);
+        Task<LoadResult<byte[]>> waiting = loader.Load(other).ExecuteAsync();
+        cancel.Cancel();
+        otherGate.SetResult();
+
+        Assert.True((await cancelled).Cancelled);
+        Assert.Equal(LoadSource.Origin, (await waiting).Source);
 
     }
 

@@ -5,7 +5,8 @@ namespace WelbeBex.ImageLoader.Tests;
 
 
 /// <summary>
-/// A caller's image source over bytes in memory that counts its calls; with no bytes it throws.
+/// A caller's image source over bytes in memory that counts its calls; with no bytes it throws,
+/// and with no expiry it gives no cache control.
 /// </summary>
 internal class TestSource : IImageSource
 {
@@ -24,7 +25,7 @@ internal class TestSource : IImageSource
     public string CacheDescription { get; }
     public int Calls => this.calls;
     public Task Gate { get; set; } = Task.CompletedTask;
-    public DateTimeOffset Expires { get; set; } = DateTimeOffset.UtcNow.AddDays(1);
+    public DateTimeOffset? Expires { get; set; } = DateTimeOffset.UtcNow.AddDays(1);
 
 
     public async Task<ImageDataResult> GetImageDataAsync(CancellationToken cancellationToken)
@@ -37,7 +38,7 @@ internal class TestSource : IImageSource
 
         return new ImageDataResult(
             new PngDataStream(new MemoryStream(bytes)),
-            new CacheControl { Expires = this.Expires }
+            this.Expires is DateTimeOffset expires ? new CacheControl { Expires = expires } : null!
             );
 
     }
