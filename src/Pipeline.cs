@@ -474,17 +474,17 @@ public class Pipeline<TImage>
                 matches.Add(file);
         }
 
-        FileInfo? file2 = matches
+        FileInfo? newestFile = matches
             .OrderByDescending(i => i.CreationTimeUtc)
             .FirstOrDefault();
 
         PurgeOldCachedFiles(
             matches
-                .Where(i => i != file2)
+                .Where(i => i != newestFile)
             );
 
         return
-            file2?.FullName
+            newestFile?.FullName
             ??
             Path.Combine
                 (
