@@ -565,7 +565,7 @@ public class Pipeline<TImage>
             try
             {
 
-                using (FileStream tempWriteStream = File.OpenWrite(Path.Combine(tempFile)))
+                using (FileStream tempWriteStream = File.OpenWrite(tempFile))
                 {
                     await data.CopyToAsync(tempWriteStream, 4096, cancellationToken);
                     bytesWritten = (int)tempWriteStream.Length;
